@@ -70,6 +70,7 @@ namespace TalleLio
 
         public FinalInterview()
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
 
         public FinalInterviewPackage ParseFile(string fileName)
