@@ -843,7 +843,7 @@ namespace TalleLio
                                 DateTime examDate;
                                 if (DateTime.TryParseExact(b.Value, "dd-MM-yy", CultureInfo.InvariantCulture, DateTimeStyles.None, out examDate))
                                 {
-                                    if ((examDate.ToString("YYYYmmDD") != examdate) || examDate.ToString("YYYYmmDD") == "")
+                                    if (examDate.ToString("yyyyMMdd") == examdate)
                                     {
                                         success = true;
                                         break;

@@ -131,6 +131,18 @@ namespace TalleLio.Tests
         }
 
         [Fact]
+        public void TryCheckFileNameDate_ComparesWithPackageDate()
+        {
+            string file = Write(Create(), ".xml");
+            HwPackage undated = Create();
+            Block(undated, "Дата").Value = "2019-02-13";
+
+            Assert.True(new FinalInterview().TryCheckFileNameDate(file, "20190213"));
+            Assert.False(new FinalInterview().TryCheckFileNameDate(file, "20190214"));
+            Assert.False(new FinalInterview().TryCheckFileNameDate(Write(undated, ".xml"), "20190213"));
+        }
+
+        [Fact]
         public void CheckCRC_IsByteSumOfBody()
         {
             HwPackage source = Create();
