@@ -875,6 +875,16 @@ namespace TalleLio
             try
             {
                 Package.Condition = Convert.ToInt32(FileStatus.Success);
+                StringBuilder sb = new StringBuilder();
+                sb.Append(Package.Condition).Append(Package.Version);
+                foreach (MFtcPck.Interfaces.IPage item in Package.Pages)
+                {
+                    foreach (MFtcPck.Interfaces.IBlock block in item.Blocks)
+                    {
+                        sb.Append(block.Value);
+                    }
+                }
+                Package.CRC = CreateMD5(sb.ToString());
                 Package.FileName = FileName;
                 if(FileType == FinalInterviewFileType.BinaryType)
                 {

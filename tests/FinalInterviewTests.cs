@@ -179,6 +179,7 @@ namespace TalleLio.Tests
             interview.UpdateFileConditionToSuccess();
 
             Assert.Equal(FinalInterview.FileStatus.AlreadyLoaded, new FinalInterview().GetFileStatus(file));
+            Assert.True(new FinalInterview().CheckCRC2(file));
         }
 
         [Fact]
