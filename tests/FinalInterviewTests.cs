@@ -94,8 +94,9 @@ namespace TalleLio.Tests
         [InlineData(".b2p", "<HwPackage")]
         public void ParseFile_UnknownOrUnreadableFileGivesNull(string extension, string content)
         {
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-            File.WriteAllText(file, content ?? File.ReadAllText(Write(Create(), ".xml")));
+            string file = Write(Create(), extension);
+            if (content != null)
+                File.WriteAllText(file, content);
 
             Assert.Null(new FinalInterview().ParseFile(file));
             Assert.False(new FinalInterview().TryDeserializePackage(file));
