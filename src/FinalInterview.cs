@@ -85,6 +85,7 @@ namespace TalleLio
         {
             CommonData common = new CommonData();
             common.CRC = Package.CRC;
+            common.ConditionCode = Package.Condition;
             List<ParticipantData[]> participantDataList = new List<ParticipantData[]>();
             foreach (FtcPage page in Package.pages)
             {
@@ -599,7 +600,6 @@ namespace TalleLio
             Guid.TryParse(page.CRC, out crc);
             commonData.PackageId = crc;
             commonData.Version = Package.Version;
-            commonData.ConditionCode = Package.Condition;
             switch (block.BlockName)
             {
                 case "Регион":
@@ -935,7 +935,7 @@ namespace TalleLio
             StreamReader xmlReader = null;
             try
             {
-                xmlStream = File.Open(XmlFilename, FileMode.Open);
+                xmlStream = File.OpenRead(XmlFilename);
                 xmlReader = new System.IO.StreamReader(xmlStream);
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 returnObject = (T)serializer.Deserialize(xmlReader);
@@ -1057,7 +1057,7 @@ namespace TalleLio
             using (XmlReader reader = XmlReader.Create(inputUrl))
             {
                 reader.MoveToContent();
-                while (reader.Read())
+                while (!reader.EOF)
                 {
                     if (reader.NodeType == XmlNodeType.Element)
                         if (reader.Name == elementName)
@@ -1066,7 +1066,9 @@ namespace TalleLio
                             {
                                 yield return el;
                             }
+                            continue;
                         }
+                    reader.Read();
                 }
             }
         }
