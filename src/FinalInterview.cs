@@ -118,7 +118,7 @@ namespace TalleLio
                     MatchDocumentSeries(participants, block);
                     MatchDocumentNumber(participants, block);
                 }
-                participantDataList.Add(participants?.Where(p => !p.ParticipantId.Equals(Guid.Empty)).ToArray());
+                participantDataList.Add(participants.Where(p => !p.ParticipantId.Equals(Guid.Empty)).ToArray());
             }
 
             FinalInterviewPackage package = new FinalInterviewPackage();
@@ -734,7 +734,7 @@ namespace TalleLio
             bool deserialized = false;
             try
             {
-                Package = DeserializeXMLFileToObject<MFtcPck.FtcXml.HwPackage>(FileName);
+                Package = DeserializeXMLFileToObject<HwPackage>(FileName);
             }
             catch (System.Exception)
             {
@@ -755,7 +755,7 @@ namespace TalleLio
             bool deserialized = false;
             try
             {
-                Package = Packager<MFtcPck.FtcXml.HwPackage>.FromFile(fileName, Encoding.GetEncoding(1251),ref errorMessage);
+                Package = Packager<HwPackage>.FromFile(fileName, Encoding.GetEncoding(1251),ref errorMessage);
                 if (string.IsNullOrEmpty(errorMessage))
                 {
                     deserialized = true;
@@ -785,11 +785,11 @@ namespace TalleLio
             {
                 if ((Package != null) || this.TryDeserializePackage(fileName))
                 {
-                    fileVersion = Package.Header.SupportedVersions.Select(x => (System.Version)x).OrderBy(v => v).Min();
-                    Version currentVersion = System.Version.Parse(version);
+                    fileVersion = Package.Header.SupportedVersions.OrderBy(v => v).Min();
+                    Version currentVersion = Version.Parse(version);
                     if(FileType == FinalInterviewFileType.BinaryType)
                     {
-                        if(Package.Header.SupportedVersions.Select(x => (System.Version)x).OrderBy(v => v).Min().CompareTo(System.Version.Parse(version)) < 0)
+                        if(fileVersion.CompareTo(currentVersion) < 0)
                         {
                             versionCorrect = false;
                         }
