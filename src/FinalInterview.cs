@@ -706,12 +706,12 @@ namespace TalleLio
                 {
                     switch (Package.Condition)
                     {
-                        case 10: result = FileStatus.ConditionExported; break;
-                        case 11: result = FileStatus.ConditionReexport; break;
-                        case 12: result = FileStatus.ConditionSavedNotChecked; break;
-                        case 13: result = FileStatus.ConditionSavedWithErrors; break;
-                        case 19: result = FileStatus.ConditionSavedNoErrors; break;
-                        case 20: result = FileStatus.AlreadyLoaded; break;
+                        case (int)FileStatus.ConditionExported: result = FileStatus.ConditionExported; break;
+                        case (int)FileStatus.ConditionReexport: result = FileStatus.ConditionReexport; break;
+                        case (int)FileStatus.ConditionSavedNotChecked: result = FileStatus.ConditionSavedNotChecked; break;
+                        case (int)FileStatus.ConditionSavedWithErrors: result = FileStatus.ConditionSavedWithErrors; break;
+                        case (int)FileStatus.ConditionSavedNoErrors: result = FileStatus.ConditionSavedNoErrors; break;
+                        case (int)FileStatus.Success: result = FileStatus.AlreadyLoaded; break;
                         default: result = FileStatus.NotValidXML; break;
                     }
                 }
