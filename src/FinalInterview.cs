@@ -112,7 +112,7 @@ namespace TalleLio
                     MatchCheckMark(participants, block);
                     MatchCriteries(participants, block);
                     MatchSemiAnswers(participants, block);
-                    MatchFamily(participants, block);
+                    MatchSurname(participants, block);
                     MatchName(participants, block);
                     MatchSecondName(participants, block);
                     MatchDocumentSeries(participants, block);
@@ -538,10 +538,10 @@ namespace TalleLio
         }
         private void MatchName(ParticipantData[] participants, FtcBlock block)
         {
-            var matchImya = Regex.Match(block.BlockName, @"^Имя(\d{2})$");
-            if (matchImya.Success)
+            var matchName = Regex.Match(block.BlockName, @"^Имя(\d{2})$");
+            if (matchName.Success)
             {
-                int participantIndex = int.Parse(matchImya.Groups[1].Value);
+                int participantIndex = int.Parse(matchName.Groups[1].Value);
                 if (participants[participantIndex - 1] == null)
                 {
                     ParticipantData participant = new ParticipantData();
@@ -554,12 +554,12 @@ namespace TalleLio
                 }
             }
         }
-        private void MatchFamily(ParticipantData[] participants, FtcBlock block)
+        private void MatchSurname(ParticipantData[] participants, FtcBlock block)
         {
-            var matchFamily = Regex.Match(block.BlockName, @"^Фамилия(\d{2})$");
-            if (matchFamily.Success)
+            var matchSurname = Regex.Match(block.BlockName, @"^Фамилия(\d{2})$");
+            if (matchSurname.Success)
             {
-                int participantIndex = int.Parse(matchFamily.Groups[1].Value);
+                int participantIndex = int.Parse(matchSurname.Groups[1].Value);
                 if (participants[participantIndex - 1] == null)
                 {
                     ParticipantData participant = new ParticipantData();
@@ -596,9 +596,9 @@ namespace TalleLio
         private bool ParseCommonData(FtcBlock block, FtcPage page, ref CommonData commonData)
         {
             bool hasErrors = false;
-            Guid crc = Guid.Empty;
-            Guid.TryParse(page.CRC, out crc);
-            commonData.PackageId = crc;
+            Guid packageId = Guid.Empty;
+            Guid.TryParse(page.CRC, out packageId);
+            commonData.PackageId = packageId;
             commonData.Version = Package.Version;
             switch (block.BlockName)
             {
@@ -610,7 +610,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Регион заполнен не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -623,7 +623,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Код предмета заполнен не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -639,7 +639,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Код школы заполнен не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -652,7 +652,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Код МСУ заполнен не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -665,7 +665,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Дата экзамена заполнена не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -678,7 +678,7 @@ namespace TalleLio
                     }
                     else
                     {
-                        Errors.Add("Guid пакета: " + crc.ToString());
+                        Errors.Add("Guid пакета: " + packageId.ToString());
                         Errors.Add("Код состояния заполнен не верно: " + block.Value);
                         hasErrors = true;
                     }
@@ -926,16 +926,16 @@ namespace TalleLio
             }
         }
 
-        private T DeserializeXMLFileToObject<T>(string XmlFilename)
+        private T DeserializeXMLFileToObject<T>(string xmlFileName)
         {
             T returnObject = default(T);
-            if (string.IsNullOrEmpty(XmlFilename)) return default(T);
+            if (string.IsNullOrEmpty(xmlFileName)) return default(T);
 
             Stream xmlStream = null;
             StreamReader xmlReader = null;
             try
             {
-                xmlStream = File.OpenRead(XmlFilename);
+                xmlStream = File.OpenRead(xmlFileName);
                 xmlReader = new System.IO.StreamReader(xmlStream);
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 returnObject = (T)serializer.Deserialize(xmlReader);
@@ -954,14 +954,14 @@ namespace TalleLio
             return returnObject;
         }
 
-        public T DeserializeXMLStreamToObject<T>(Stream xmlFilstream)
+        public T DeserializeXMLStreamToObject<T>(Stream xmlFileStream)
         {
-            if (xmlFilstream == null) return default(T);
+            if (xmlFileStream == null) return default(T);
             T returnObject;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
-                returnObject = (T)serializer.Deserialize(xmlFilstream);
+                returnObject = (T)serializer.Deserialize(xmlFileStream);
             }
             catch (Exception)
             {
@@ -989,8 +989,8 @@ namespace TalleLio
                             sb.Append(block.Value);
                         }
                     }
-                    string ControlSum = CreateCRC32(sb.ToString());
-                    if (Package.CRC.Equals(ControlSum, StringComparison.InvariantCultureIgnoreCase))
+                    string controlSum = CreateCRC32(sb.ToString());
+                    if (Package.CRC.Equals(controlSum, StringComparison.InvariantCultureIgnoreCase))
                     {
                         crcIsCorrect = true;
                     }
@@ -1022,8 +1022,8 @@ namespace TalleLio
                     {
                         sb.Append(block.Value);
                     }
-                    string ControlSum = CreateMD5(sb.ToString());
-                    if (Package.CRC.Equals(ControlSum, StringComparison.InvariantCultureIgnoreCase))
+                    string controlSum = CreateMD5(sb.ToString());
+                    if (Package.CRC.Equals(controlSum, StringComparison.InvariantCultureIgnoreCase))
                     {
                         crcIsCorrect = true;
                     }

@@ -15,7 +15,7 @@ namespace TalleLio
         private CommonData CData;
 
         // Page 번호 + Param 각각의 시험장 별 색출
-        private List<ParticipantData[]> Blockpages;
+        private List<ParticipantData[]> ParticipantPages;
 
         // GetCommonData
         public CommonData GetCommonData()
@@ -47,15 +47,15 @@ namespace TalleLio
         {
             // Returns the stored list itself, so adding or replacing pages through it changes this
             // package; null until SetParticipantDatas is called.
-            return Blockpages;
+            return ParticipantPages;
         }
 
         // Set ParticipantData
-        public void SetParticipantDatas(List<ParticipantData[]> blockpages)
+        public void SetParticipantDatas(List<ParticipantData[]> participantPages)
         {
             // Keeps the caller's list without copying, so later changes to it are seen by
             // GetParticipantDatas.
-            Blockpages = blockpages;
+            ParticipantPages = participantPages;
         }
     }
 }
