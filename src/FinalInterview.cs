@@ -785,7 +785,7 @@ namespace TalleLio
             {
                 if ((Package != null) || this.TryDeserializePackage(fileName))
                 {
-                    fileVersion = Package.Header.SupportedVersions.OrderBy(v => v).Min();
+                    fileVersion = Package.Header.SupportedVersions.Min();
                     Version currentVersion = Version.Parse(version);
                     if(FileType == FinalInterviewFileType.BinaryType)
                     {
